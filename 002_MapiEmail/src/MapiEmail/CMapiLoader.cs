@@ -1,0 +1,85 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace MapiEmail
+{
+	public class CMapiLoader
+	{
+		private String OpenFolder;
+		private unsafe UMMapiLoader * m_pC;
+		public unsafe CMapiLoader()
+		{
+			OpenFolder=null;
+			// Raw 324-byte allocation; the native constructor runs on it separately below.
+			UMMapiLoader * buffer = (UMMapiLoader *)Module.@new(324u);
+			bool constructed = false;
+			try
+			{
+				if ( buffer != null )
+					m_pC = Module.UMMapiLoader_UMMapiLoader(buffer);
+				else
+					m_pC = null;
+				constructed = true;
+			}
+			finally
+			{
+				// Frees the buffer only if the constructor call threw, so a failed construction
+				// leaks no memory.
+				if ( !constructed )
+					Module.delete(buffer);
+			}
+		}
+		/// <summary>
+		/// Runs the native destructor, then frees the memory, and nulls m_pC so a second call does
+		/// nothing.
+		/// </summary>
+		public unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if( m_pC != null )
+			{
+				UMMapiLoader * local= m_pC;
+				if ( local != null )
+				{
+					Module.UMMapiLoader__UMMapiLoader(local);
+					Module.delete(local);
+				}
+				m_pC = null;
+			}
+			if( disposing )
+				GC.SuppressFinalize(this);
+		}
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+		/// <summary>
+		/// Caller must release the returned ANSI copy with FreeUnmanagedString.
+		/// </summary>
+		unsafe sbyte * GetUnmanagedString(String s)
+		{
+			IntPtr buffer = Marshal.StringToHGlobalAnsi (s);
+			return (sbyte *)buffer.ToPointer();
+		}
+		unsafe void FreeUnmanagedString(sbyte * ptr)
+		{
+			IntPtr buffer;
+			buffer = new IntPtr(ptr);
+			Marshal.FreeHGlobal(buffer);
+		}
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool LoadEmails()
+		{
+			return Module.UMMapiLoader_LoadEmails(m_pC);
+		}
+		/// <summary>
+		/// Suppresses finalization before releasing native memory, passing false so it is not
+		/// suppressed twice.
+		/// </summary>
+		public void __dtor()
+		{
+			GC.SuppressFinalize(this);
+			Dispose(false);
+		}
+	}
+	
+}

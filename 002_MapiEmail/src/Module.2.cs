@@ -1,0 +1,701 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+internal partial class Module
+{
+    #region ADDED C++ GLOBAL FUNCTIONS
+
+    public static unsafe void CharAssign(sbyte* _Left, sbyte* _Right)
+    {
+        *_Left = *_Right;
+    }
+    
+    public static unsafe uint CharLength(sbyte* _First)
+    {
+        return strlen(_First);
+    }
+
+    public static unsafe sbyte* CharMove(sbyte* _First1, sbyte* _First2, uint _Count)
+    {
+        return (sbyte*)memmove(_First1, _First2, _Count);
+    }
+
+    /// <summary>
+    /// Placement form: constructs in caller memory and allocates nothing, so its paired delete
+    /// below must free nothing.
+    /// </summary>
+    public static unsafe void* @new(uint size, void* _Where)
+    {
+        return _Where;
+    }
+
+    public static unsafe void delete(void* pointer, void* place)
+    {
+    }
+
+    [SpecialName]
+    public static unsafe std.d* CopyConstruct(std.d* self, std.d* other)
+    {
+        return self;
+    }
+
+    /// <summary>
+    /// The message string sits 12 bytes into the error object; a capacity of 16 or more means the
+    /// text is on the heap, below that it is inline.
+    /// </summary>
+    public static unsafe sbyte* LogicErrorWhat(std.logic_error* self)
+    {
+        var message = (byte*)self + 12;
+        nint text;
+        if (16 <= *(uint*)(message + 24)) text = *(int*)(message + 4);
+        else text = (nint)(message + 4);
+
+        return (sbyte*)text;
+    }
+
+    /// <summary>
+    /// Ownership moves to self and the source is zeroed, so only one holder releases the value.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std._Timevec* TimevecConstruct(std._Timevec* self, std._Timevec* _Right)
+    {
+        *(int*)self = *(int*)_Right;
+        *(int*)_Right = 0;
+        return self;
+    }
+
+    public static unsafe std._Timevec* TimevecAssign(std._Timevec* self, std._Timevec* _Right)
+    {
+        *(int*)self = *(int*)_Right;
+        *(int*)_Right = 0;
+        return self;
+    }
+
+    /// <summary>
+    /// Copies the facet pointer and calls ek on it, so both locales hold their own reference.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std.locale* LocaleCopyConstruct(std.locale* self, std.locale* _Right)
+    {
+        int facet = *(int*)_Right;
+        *(int*)self = facet;
+        ek(facet);
+        return self;
+    }
+
+    /// <summary>
+    /// Bit 0 of flags selects whether the memory is freed after cleanup; without it only eo runs,
+    /// for objects not owned by the heap.
+    /// </summary>
+    public static unsafe void* DeleteLoader(MapiEmail.UMMapiLoader* self, uint flags)
+    {
+        eo(self);
+        if ((flags & 1) != 0) @delete((void*)self);
+        return self;
+    }
+
+    /// <summary>
+    /// The byte at 320 records which library was last requested; the ints at 44 and 48 cache load
+    /// results as 0 untried, 1 loaded, 2 failed.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool EnsureLoaded(MapiEmail.UMMapiLoader* self, [MarshalAs(UnmanagedType.U1)] bool WAB)
+    {
+        var loader = (byte*)self;
+        bool result;
+        // The early return needs both the same mode and a nonzero handle at 40; switching modes
+        // always falls through to the per-library cache.
+        if (*(loader + 320) == (WAB ? 1 : 0) && *(int*)(loader + 40) != 0)
+        {
+            result = true;
+        }
+        else
+        {
+            *(bool*)(loader + 320) = WAB;
+            // A cached failure (2) is returned as false without retrying, so a failed load stays
+            // failed for this loader.
+            if (WAB)
+            {
+                int bookState = *(int*)(loader + 48);
+                if (bookState != 0) result = bookState == 1;
+                else
+                {
+                    bool bookLoaded = eq(self);
+                    var bookSlot = (int*)(loader + 48);
+                    int newBookState;
+                    if (!bookLoaded) newBookState = 2;
+                    else newBookState = 1;
+
+                    *bookSlot = newBookState;
+                    result = bookLoaded;
+                }
+            }
+            else
+            {
+                int mapiState = *(int*)(loader + 44);
+                if (mapiState != 0) result = mapiState == 1;
+                else
+                {
+                    bool mapiLoaded = er(self);
+                    var mapiSlot = (int*)(loader + 44);
+                    int newMapiState;
+                    if (!mapiLoaded) newMapiState = 2;
+                    else newMapiState = 1;
+
+                    *mapiSlot = newMapiState;
+                    result = mapiLoaded;
+                }
+            }
+        }
+
+        return result;
+    }
+
+    #endregion
+    
+    #region STD FUNCTIONS
+
+    /// <summary>
+    /// Empty string state: capacity 15 means the 16-byte inline buffer is in use, length 0, and a
+    /// terminator at its first byte.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std.e* StringConstruct(std.e* self)
+    {
+        *(int*)((byte*)self + 24) = 15;
+        *(int*)((byte*)self + 20) = 0;
+        *(sbyte*)((byte*)self + 4) = 0;
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.e* StringConstruct(std.e* self, std.e* _Right)
+    {
+        *(int*)((byte*)self + 24) = 15;
+        *(int*)((byte*)self + 20) = 0;
+        *(sbyte*)((byte*)self + 4) = 0;
+        // Copies from position 0 with a count of uint.MaxValue, which means the whole of _Right.
+        fi(self, _Right, 0u, uint.MaxValue);
+        return self;
+    }
+
+    /// <summary>
+    /// Frees heap text only when capacity is 16 or more, then resets to the empty inline state so a
+    /// second tidy is harmless.
+    /// </summary>
+    public static unsafe void StringTidy(std.e* self)
+    {
+        if (16 <= *(uint*)((byte*)self + 24)) delete((void*)*(int*)((byte*)self + 4));
+        *(int*)((byte*)self + 24) = 15;
+        *(int*)((byte*)self + 20) = 0;
+        *(sbyte*)((byte*)self + 4) = 0;
+    }
+
+    public static unsafe std.e* StringSet(std.e* self, sbyte* _Ptr)
+    {
+        var length = strlen(_Ptr);
+        return fi(self, _Ptr, length);
+    }
+
+    public static unsafe sbyte* StringCStr(std.e* self)
+    {
+        nint text;
+        if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
+        else text = (nint)((byte*)self + 4);
+
+        return (sbyte*)text;
+    }
+
+    public static unsafe uint StringSize(std.e* self)
+    {
+        return (uint)(*(int*)((byte*)self + 20));
+    }
+
+    /// <summary>
+    /// Layout is first, last, end-of-storage at offsets 4, 8 and 12; each element is 928 bytes, and
+    /// elements are destroyed before the block is freed.
+    /// </summary>
+    public static unsafe void VectorTidy(std.ag* self)
+    {
+        var first = (uint)(*(int*)((byte*)self + 4));
+        if (first != 0)
+        {
+            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            delete((void*)*(int*)((byte*)self + 4));
+        }
+
+        *(int*)((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 8) = 0;
+        *(int*)((byte*)self + 12) = 0;
+    }
+
+    public static unsafe void VectorDestruct(std.ag* self)
+    {
+        var first = (uint)(*(int*)((byte*)self + 4));
+        if (first != 0)
+        {
+            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            delete((void*)*(int*)((byte*)self + 4));
+        }
+
+        *(int*)((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 8) = 0;
+        *(int*)((byte*)self + 12) = 0;
+    }
+
+    public static unsafe std.e* StringAssign(std.e* self, sbyte* _Ptr)
+    {
+        var length = strlen(_Ptr);
+        return fi(self, _Ptr, length);
+    }
+
+    public static unsafe std.e.iterator* StringBegin(std.e* self, std.e.iterator* retval)
+    {
+        int first;
+        if (16 <= *(uint*)((byte*)self + 24)) first = *(int*)((byte*)self + 4);
+        else first = (int)((byte*)self + 4);
+
+        *(int*)retval = first;
+        return retval;
+    }
+
+    public static unsafe std.e.iterator* StringEnd(std.e* self, std.e.iterator* retval)
+    {
+        int first;
+        if (16 <= *(uint*)((byte*)self + 24)) first = *(int*)((byte*)self + 4);
+        else first = (int)((byte*)self + 4);
+
+        *(int*)retval = *(int*)((byte*)self + 20) + first;
+        return retval;
+    }
+
+    public static unsafe sbyte* StringMyPtr(std.e* self)
+    {
+        nint text;
+        if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
+        else text = (nint)((byte*)self + 4);
+
+        return (sbyte*)text;
+    }
+
+    [SpecialName]
+    public static unsafe std.ah* StringValConstruct(std.ah* self, std.z* _Al)
+    {
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.z* CharAllocatorConstruct(std.z* self)
+    {
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.z* CharAllocatorConstruct(std.z* self, std.z* other)
+    {
+        return self;
+    }
+
+    /// <summary>
+    /// Element counts divide byte spans by 928; a null first pointer means an empty vector with no
+    /// storage.
+    /// </summary>
+    public static unsafe uint VectorCapacity(std.ag* self)
+    {
+        var first = (uint)(*(int*)((byte*)self + 4));
+        int count;
+        if (first == 0) count = 0;
+        else count = (*(int*)((byte*)self + 12) - (int)first) / 928;
+
+        return (uint)count;
+    }
+
+    public static unsafe std.ag.iterator* VectorEnd(std.ag* self, std.ag.iterator* retval)
+    {
+        *(int*)retval = *(int*)((byte*)self + 8);
+        return retval;
+    }
+
+    public static unsafe uint VectorSize(std.ag* self)
+    {
+        var first = (uint)(*(int*)((byte*)self + 4));
+        int count;
+        if (first == 0) count = 0;
+        else count = (*(int*)((byte*)self + 8) - (int)first) / 928;
+
+        return (uint)count;
+    }
+
+    public static unsafe void VectorRelease(std.ag* self)
+    {
+        var first = (uint)(*(int*)((byte*)self + 4));
+        if (first != 0)
+        {
+            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            delete((void*)*(int*)((byte*)self + 4));
+        }
+
+        *(int*)((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 8) = 0;
+        *(int*)((byte*)self + 12) = 0;
+    }
+
+    public static unsafe MapiEmail.EMailTag* VectorFill(std.ag* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
+    {
+        var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+        hj(_Ptr, _Count, _Val, (std.af*)self, ptr_iterator_tag);
+        return (MapiEmail.EMailTag*)((int)(_Count * 928) + (nint)_Ptr);
+    }
+
+    [SpecialName]
+    public static unsafe std.ai* VectorValConstruct(std.ai* self, std.af* _Al)
+    {
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.af* TagAllocatorConstruct(std.af* self)
+    {
+        return self;
+    }
+
+    public static unsafe sbyte* StringData(std.e* self)
+    {
+        nint text;
+        if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
+        else text = (nint)((byte*)self + 4);
+
+        return (sbyte*)text;
+    }
+
+    public static unsafe void CharDeallocate(std.z* self, sbyte* _Ptr, uint count)
+    {
+        delete((void*)_Ptr);
+    }
+
+    public static unsafe std.ag.iterator* VectorBegin(std.ag* self, std.ag.iterator* retval)
+    {
+        *(int*)retval = *(int*)((byte*)self + 4);
+        return retval;
+    }
+
+    /// <summary>
+    /// Clears the pointers before allocating, so a zero request leaves an empty vector and returns
+    /// false.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool VectorBuy(std.ag* self, uint _Capacity)
+    {
+        *(int*)((byte*)self + 4) = 0;
+        *(int*)((byte*)self + 8) = 0;
+        *(int*)((byte*)self + 12) = 0;
+        bool result;
+        if (_Capacity == 0) result = false;
+        else
+        {
+            // 4628197 is the largest count whose 928-byte total still fits in 32 bits (4628197 *
+            // 928 = 4294966816); larger counts go to gq.
+            if (4628197 < _Capacity) gq(self);
+            uint size = _Capacity * 928;
+            var buffer = (int)@new(size);
+            *(int*)((byte*)self + 4) = buffer;
+            *(int*)((byte*)self + 8) = buffer;
+            *(int*)((byte*)self + 12) = (int)size + buffer;
+            result = true;
+        }
+
+        return result;
+    }
+
+    public static unsafe void VectorDestroyRange(std.ag* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last)
+    {
+        var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
+        DestroyRange(_First, _Last, (std.af*)self, ptr_iterator_tag);
+    }
+
+    [SpecialName]
+    public static unsafe std.af* TagAllocatorConstruct(std.af* self, std.af* other)
+    {
+        return self;
+    }
+
+    public static unsafe void TagDeallocate(std.af* self, MapiEmail.EMailTag* _Ptr, uint count)
+    {
+        delete((void*)_Ptr);
+    }
+
+    [SpecialName]
+    public static unsafe std.e.iterator* StringIteratorConstruct(std.e.iterator* self, sbyte* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.ag.iterator* VectorIteratorConstruct(std.ag.iterator* self, MapiEmail.EMailTag* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return self;
+    }
+
+    /// <summary>
+    /// One below uint.MaxValue, which keeps room for the terminator when sizes are added.
+    /// </summary>
+    public static unsafe uint StringMaxSize(std.e* self)
+    {
+        return uint.MaxValue - 1;
+    }
+
+    /// <summary>
+    /// True only when _Ptr lies in [start, start + length), so a pointer at the terminator counts
+    /// as outside.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool StringInside(std.e* self, sbyte* _Ptr)
+    {
+        var buffer = (byte*)self + 4;
+        uint first;
+        if (16 <= *(uint*)((byte*)self + 24))
+        {
+            first = *(uint*)buffer;
+        }
+        else
+        {
+            first = (uint)buffer;
+        }
+
+        bool result;
+        if ((uint)_Ptr < first) result = false;
+        else
+        {
+            uint start;
+            if (16 <= *(uint*)((byte*)self + 24)) start = *(uint*)buffer;
+            else start = (uint)buffer;
+
+            result = (uint)(*(int*)((byte*)self + 20)) + start > (uint)_Ptr;
+        }
+
+        return result;
+    }
+
+    public static unsafe uint VectorMaxSize(std.ag* self)
+    {
+        return 4628197;
+    }
+
+    public static unsafe MapiEmail.EMailTag* TagAllocate(std.af* self, uint _Count)
+    {
+        return (MapiEmail.EMailTag*)@new(_Count * 928);
+    }
+
+    [SpecialName]
+    public static unsafe std.e.const_iterator* StringConstIteratorConstruct(std.e.const_iterator* self, sbyte* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return self;
+    }
+
+    public static unsafe int StringIteratorDifference(std.e.const_iterator* self, std.e.const_iterator* _Right)
+    {
+        return *(int*)self - *(int*)_Right;
+    }
+
+    public static unsafe std.ag.iterator* VectorIteratorAdvance(std.ag.iterator* self, int _Off)
+    {
+        *(int*)self += _Off * 928;
+        return self;
+    }
+
+    [SpecialName]
+    public static unsafe std.ag.const_iterator* VectorConstIteratorConstruct(std.ag.const_iterator* self, MapiEmail.EMailTag* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return self;
+    }
+
+    public static unsafe int VectorIteratorDifference(std.ag.const_iterator* self, std.ag.const_iterator* _Right)
+    {
+        return (*(int*)self - *(int*)_Right) / 928;
+    }
+
+    [SpecialName]
+    public static unsafe std.e* StringConstruct(std.e* self, sbyte* _Ptr)
+    {
+        *(int*)((byte*)self + 24) = 15;
+        *(int*)((byte*)self + 20) = 0;
+        *(sbyte*)((byte*)self + 4) = 0;
+        var length = strlen(_Ptr);
+        fi(self, _Ptr, length);
+        return self;
+    }
+
+    public static unsafe sbyte* CharAllocate(std.z* self, uint _Count)
+    {
+        return (sbyte*)@new(_Count);
+    }
+
+    public static unsafe uint CharMaxSize(std.z* self)
+    {
+        return uint.MaxValue;
+    }
+
+    public static unsafe uint TagMaxSize(std.af* self)
+    {
+        return 4628197;
+    }
+
+    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al)
+    {
+        var tag = default(std._Nonscalar_ptr_iterator_tag);
+        hj(_First, _Count, _Val, _Al, tag);
+    }
+
+    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.af* _Al)
+    {
+        var tag = default(std._Nonscalar_ptr_iterator_tag);
+        DestroyRange(_First, _Last, _Al, tag);
+    }
+
+    public static unsafe MapiEmail.EMailTag* VectorCopy(std.ag* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Ptr)
+    {
+        var tag = default(std._Nonscalar_ptr_iterator_tag);
+        return ho(_First, _Last, _Ptr, (std.af*)self, tag);
+    }
+
+    /// <summary>
+    /// Uses assignment through hh, so the target range must already hold constructed elements.
+    /// </summary>
+    public static unsafe void FillRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Val)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                hh(_First, _Val);
+                _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
+            } while (_First != _Last);
+        }
+    }
+
+    public static unsafe MapiEmail.EMailTag* CopyBackward(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest)
+    {
+        var tag = default(std._Nonscalar_ptr_iterator_tag);
+        return CopyBackward(_First, _Last, _Dest, tag);
+    }
+
+    public static unsafe MapiEmail.EMailTag* AllocateTags(uint _Count, MapiEmail.EMailTag* hint)
+    {
+        return (MapiEmail.EMailTag*)@new(_Count * 928);
+    }
+
+    public static unsafe sbyte* AllocateChars(uint _Count, sbyte* hint)
+    {
+        return (sbyte*)@new(_Count);
+    }
+
+    public static unsafe std.e* StringSet(std.e* self, std.e* _Right)
+    {
+        return fi(self, _Right, 0u, uint.MaxValue);
+    }
+
+    public static unsafe std.e* StringAssign(std.e* self, std.e* _Right)
+    {
+        return fi(self, _Right, 0u, uint.MaxValue);
+    }
+
+    public static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(MapiEmail.EMailTag** first, MapiEmail.EMailTag** last)
+    {
+        var result = default(std._Nonscalar_ptr_iterator_tag);
+        return result;
+    }
+
+    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                ex(_First);
+                _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
+            } while (_First != _Last);
+        }
+    }
+
+    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al)
+    {
+        var tag = default(std._Nonscalar_ptr_iterator_tag);
+        return ho(_First, _Last, _Dest, _Al, tag);
+    }
+
+    /// <summary>
+    /// Walks both ranges from the end, so it is correct for overlapping ranges where the
+    /// destination lies past the source; returns the new start of the destination.
+    /// </summary>
+    public static unsafe MapiEmail.EMailTag* CopyBackward(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std._Nonscalar_ptr_iterator_tag category)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                _Last = (MapiEmail.EMailTag*)((byte*)_Last - 928);
+                _Dest = (MapiEmail.EMailTag*)((byte*)_Dest - 928);
+                hh(_Dest, _Last);
+            } while (_Last != _First);
+        }
+
+        return _Dest;
+    }
+
+    public static unsafe void AllocatorConstruct(std.af* self, MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
+    {
+        ConstructTag(_Ptr, _Val);
+    }
+
+    public static unsafe void AllocatorDestroy(std.af* self, MapiEmail.EMailTag* _Ptr)
+    {
+        ex(_Ptr);
+    }
+
+    /// <summary>
+    /// A null _Ptr is accepted and constructs nothing; if ew throws, the finally calls the
+    /// placement delete, which frees nothing.
+    /// </summary>
+    public static unsafe void ConstructTag(MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
+    {
+        var place = _Ptr;
+        var constructed = false;
+        try
+        {
+            if (_Ptr == null) constructed = true;
+            else
+            {
+                ew(_Ptr, _Val);
+                constructed = true;
+            }
+        }
+        finally
+        {
+            if (!constructed) delete((void*)place, (void*)_Ptr);
+        }
+    }
+
+    public static unsafe void DestroyTag(MapiEmail.EMailTag* _Ptr)
+    {
+        ex(_Ptr);
+    }
+
+    /// <summary>
+    /// Same flag rule as DeleteLoader: bit 0 set frees the 928-byte element after ex runs.
+    /// </summary>
+    public static unsafe void* DeleteTag(MapiEmail.EMailTag* self, uint flags)
+    {
+        ex(self);
+        if ((flags & 1) != 0) @delete((void*)self);
+        return self;
+    }
+
+    #endregion
+}
