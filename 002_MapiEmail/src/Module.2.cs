@@ -84,12 +84,12 @@ internal partial class Module
     }
 
     /// <summary>
-    /// Bit 0 of flags selects whether the memory is freed after cleanup; without it only eo runs,
-    /// for objects not owned by the heap.
+    /// Bit 0 of flags selects whether the memory is freed after cleanup; without it only the
+    /// destructor runs, for objects not owned by the heap.
     /// </summary>
     public static unsafe void* DeleteLoader(MapiEmail.UMMapiLoader* self, uint flags)
     {
-        eo(self);
+        UMMapiLoader__UMMapiLoader(self);
         if ((flags & 1) != 0) @delete((void*)self);
         return self;
     }
@@ -149,6 +149,113 @@ internal partial class Module
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// Empty loader: no library handle, both caches untried, mode 0.
+    /// </summary>
+    [SpecialName]
+    public static unsafe MapiEmail.UMMapiLoader* UMMapiLoader_UMMapiLoader(MapiEmail.UMMapiLoader* self)
+    {
+        var loader = (byte*)self;
+        *(int*)(loader + 40) = 0;
+        *(int*)(loader + 44) = 0;
+        *(int*)(loader + 48) = 0;
+        *(loader + 320) = 0;
+        return self;
+    }
+
+    public static unsafe void UMMapiLoader__UMMapiLoader(MapiEmail.UMMapiLoader* self)
+    {
+        var handle = (int*)((byte*)self + 40);
+        if (*handle != 0) FreeLibrary((HINSTANCE__*)*handle);
+        *handle = 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool UMMapiLoader_LoadEmails(MapiEmail.UMMapiLoader* self)
+    {
+        return EnsureLoaded(self, false);
+    }
+
+    /// <summary>
+    /// Loads the MAPI library: the default value of HKEY_LOCAL_MACHINE\Software\Clients\Mail names
+    /// the mail client, whose key holds the library's path in DLLPathEx.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool er(MapiEmail.UMMapiLoader* self)
+    {
+        var text = stackalloc sbyte[260];
+        return ReadMachineString("Software\\Clients\\Mail", null, text)
+            && ReadMachineString("Software\\Clients\\Mail\\" + new string(text), "DLLPathEx", text)
+            && LoadLibraryInto(self, text);
+    }
+
+    /// <summary>
+    /// Loads the WAB library named by the default value of
+    /// HKEY_LOCAL_MACHINE\Software\Microsoft\WAB\DLLPath.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static unsafe bool eq(MapiEmail.UMMapiLoader* self)
+    {
+        var path = stackalloc sbyte[260];
+        return ReadMachineString("Software\\Microsoft\\WAB\\DLLPath", null, path) && LoadLibraryInto(self, path);
+    }
+
+    /// <summary>
+    /// Reads a string value of HKEY_LOCAL_MACHINE into a 260-byte buffer; a null name reads the
+    /// key's default value.
+    /// </summary>
+    private static unsafe bool ReadMachineString(string subKey, string valueName, sbyte* data)
+    {
+        var subKeyText = Marshal.StringToHGlobalAnsi(subKey);
+        var valueText = Marshal.StringToHGlobalAnsi(valueName);
+        try
+        {
+            HKEY__* key;
+            // 0x80000002 is HKEY_LOCAL_MACHINE, 0x20019 is KEY_READ.
+            if (RegOpenKeyExA((HKEY__*)unchecked((int)0x80000002), (sbyte*)subKeyText, 0, 0x20019, &key) != 0) return false;
+            uint type, size = 260;
+            int status = RegQueryValueExA(key, (sbyte*)valueText, null, &type, (byte*)data, &size);
+            RegCloseKey(key);
+            return status == 0;
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(subKeyText);
+            Marshal.FreeHGlobal(valueText);
+        }
+    }
+
+    /// <summary>
+    /// Keeps the loaded library's handle at 40; a library that does not load leaves it as it was.
+    /// </summary>
+    private static unsafe bool LoadLibraryInto(MapiEmail.UMMapiLoader* self, sbyte* path)
+    {
+        var library = LoadLibraryA(path);
+        if (library != null) *(int*)((byte*)self + 40) = (int)library;
+        return library != null;
+    }
+
+    /// <summary>
+    /// Gives target its own copy of source's 0-terminated text; a null text stays null.
+    /// </summary>
+    public static unsafe void ii(ATL.NativeBuffer* target, ATL.NativeBuffer* source)
+    {
+        var text = (sbyte*)*(int*)source;
+        void* copy = null;
+        if (text != null)
+        {
+            var size = strlen(text) + 1;
+            copy = memmove(@new(size), text, size);
+        }
+        *(int*)target = (int)copy;
+    }
+
+    public static unsafe void ij(ATL.NativeBuffer* target)
+    {
+        delete((void*)*(int*)target);
+        *(int*)target = 0;
     }
 
     #endregion
@@ -695,6 +802,87 @@ internal partial class Module
         ex(self);
         if ((flags & 1) != 0) @delete((void*)self);
         return self;
+    }
+
+    /// <summary>
+    /// Makes self hold _Count chars from _Ptr. Text that outgrows the capacity goes to a new heap
+    /// buffer, and the old one is freed only after the copy, so a source inside self stays readable.
+    /// </summary>
+    public static unsafe std.e* fi(std.e* self, sbyte* _Ptr, uint _Count)
+    {
+        var text = StringMyPtr(self);
+        if (*(uint*)((byte*)self + 24) < _Count) text = (sbyte*)@new(_Count + 1);
+        CharMove(text, _Ptr, _Count);
+        if (text != StringMyPtr(self))
+        {
+            if (16 <= *(uint*)((byte*)self + 24)) delete((void*)*(int*)((byte*)self + 4));
+            *(int*)((byte*)self + 4) = (int)text;
+            *(int*)((byte*)self + 24) = (int)_Count;
+        }
+
+        *(int*)((byte*)self + 20) = (int)_Count;
+        text[_Count] = 0;
+        return self;
+    }
+
+    /// <summary>
+    /// Makes self hold _Right's chars from _Roff on, _Count cut to what _Right has.
+    /// </summary>
+    public static unsafe std.e* fi(std.e* self, std.e* _Right, uint _Roff, uint _Count)
+    {
+        var rest = StringSize(_Right) - _Roff;
+        return fi(self, StringMyPtr(_Right) + _Roff, _Count < rest ? _Count : rest);
+    }
+
+    /// <summary>
+    /// The vector cannot hold that many elements.
+    /// </summary>
+    public static unsafe void gq(std.ag* self)
+    {
+        throw new System.InvalidOperationException("vector<T> too long");
+    }
+
+    public static unsafe void hj(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    {
+        for (; _Count != 0; _Count--) ConstructTag(_First++, _Val);
+    }
+
+    /// <summary>
+    /// Constructs copies of [_First, _Last) at _Dest and returns the end of what it built.
+    /// </summary>
+    public static unsafe MapiEmail.EMailTag* ho(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    {
+        for (; _First != _Last; _First++) ConstructTag(_Dest++, _First);
+        return _Dest;
+    }
+
+    // An EMailTag holds MAPIContact's eleven strings; ew copy-constructs, hh assigns and ex tidies them.
+    private const int EMailTagStrings = 11;
+
+    public static unsafe void ew(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
+    {
+        for (var i = 0; i < EMailTagStrings; i++) StringConstruct((std.e*)self + i, (std.e*)_Right + i);
+    }
+
+    public static unsafe void hh(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
+    {
+        for (var i = 0; i < EMailTagStrings; i++) StringAssign((std.e*)self + i, (std.e*)_Right + i);
+    }
+
+    public static unsafe void ex(MapiEmail.EMailTag* self)
+    {
+        for (var i = 0; i < EMailTagStrings; i++) StringTidy((std.e*)self + i);
+    }
+
+    /// <summary>
+    /// Adds a reference to a locale facet: its count, an int at 4, grows by 1 under the locale lock.
+    /// </summary>
+    public static unsafe void ek(int facet)
+    {
+        std._Lockit lockit;
+        LockitCreate(&lockit, 0);
+        *(int*)(facet + 4) += 1;
+        LockitDestroy(&lockit);
     }
 
     #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Security;
 
 internal unsafe partial class Module
@@ -8,10 +9,12 @@ internal unsafe partial class Module
     /// Native CRT entry point of the mixed-mode module; every extern below binds to unmanaged code
     /// by name, so renaming a member breaks the binding.
     /// </summary>
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int _DllMainCRTStartup(void* instance, uint reason, void* reserved);
 
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint milliseconds);
@@ -20,6 +23,7 @@ internal unsafe partial class Module
     /// Returns the previous value at target, which lets callers use it as a one-shot flag or
     /// spin-lock with Sleep.
     /// </summary>
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int InterlockedExchange(int* target, int value);
@@ -28,10 +32,12 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern uint GetCurrentThreadId();
     
+    [DllImport("msvcrt")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint strlen(sbyte* text);
     
+    [DllImport("msvcrt")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* memmove(void* destination, void* source, uint count);
@@ -40,10 +46,12 @@ internal unsafe partial class Module
     /// LockitCreate and LockitDestroy must be paired on the same storage; a missed destroy leaves
     /// the lock held for every other thread.
     /// </summary>
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void LockitDestroy(std._Lockit* lockit);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SpecialName]
     [SuppressUnmanagedCodeSecurity]
@@ -119,18 +127,22 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* buffer);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern HINSTANCE__* LoadLibraryA(sbyte* fileName);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegCloseKey(HKEY__* key);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegQueryValueExA(HKEY__* key, sbyte* valueName, uint* reserved, uint* type, byte* data, uint* dataSize);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int RegOpenKeyExA(HKEY__* key, sbyte* subKey, uint options, uint access, HKEY__** result);
@@ -146,10 +158,12 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern int MAPIInitialize(void* init);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void delete(void* pointer);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* @new(uint size);
@@ -168,6 +182,43 @@ internal unsafe partial class Module
         Console.WriteLine("DllMain is called...");
 
         return 1; // TRUE
+    }
+
+    // The start lock, the CRT state (0 not started, 1 attached, 2 detached) and the CRT entry's
+    // last result.
+    private static int __lock_handle;
+    private static int __crt_state;
+    private static int __crt_result;
+
+    /// <summary>
+    /// Runs the CRT entry for DLL_PROCESS_ATTACH once; a later call returns the same result.
+    /// </summary>
+    public static int __crt_dll_initialize() => CrtDllEntry(0, 1);
+
+    /// <summary>
+    /// Runs the CRT entry for DLL_PROCESS_DETACH once, after initialize.
+    /// </summary>
+    public static int __crt_dll_terminate() => CrtDllEntry(1, 0);
+
+    private static int CrtDllEntry(int fromState, uint reason)
+    {
+        fixed (int* lockHandle = &__lock_handle)
+        {
+            while (InterlockedExchange(lockHandle, 1) != 0) Sleep(1);
+            try
+            {
+                if (__crt_state == fromState)
+                {
+                    __crt_result = _DllMainCRTStartup((void*)Marshal.GetHINSTANCE(typeof(Module).Module), reason, null);
+                    __crt_state = fromState + 1;
+                }
+                return __crt_result;
+            }
+            finally
+            {
+                InterlockedExchange(lockHandle, 0);
+            }
+        }
     }
     
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -226,6 +277,7 @@ internal unsafe partial class Module
     [SuppressUnmanagedCodeSecurity]
     public static extern exception* ExceptionConstruct(exception* self);
     
+    [DllImport("winstub")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int FreeLibrary(HINSTANCE__* module);

@@ -67,7 +67,7 @@ namespace MapiEmail
 			Marshal.FreeHGlobal(buffer);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
-		private unsafe bool LoadEmails()
+		public unsafe bool LoadEmails()
 		{
 			return Module.UMMapiLoader_LoadEmails(m_pC);
 		}
