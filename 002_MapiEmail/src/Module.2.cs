@@ -815,7 +815,7 @@ internal partial class Module
         CharMove(text, _Ptr, _Count);
         if (text != StringMyPtr(self))
         {
-            if (16 <= *(uint*)((byte*)self + 24)) delete((void*)*(int*)((byte*)self + 4));
+            StringTidy(self);
             *(int*)((byte*)self + 4) = (int)text;
             *(int*)((byte*)self + 24) = (int)_Count;
         }
@@ -842,6 +842,9 @@ internal partial class Module
         throw new System.InvalidOperationException("vector<T> too long");
     }
 
+    /// <summary>
+    /// Constructs _Count copies of _Val from _First on.
+    /// </summary>
     public static unsafe void hj(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (; _Count != 0; _Count--) ConstructTag(_First++, _Val);
