@@ -243,11 +243,11 @@ internal partial class Module
     public static unsafe void ii(ATL.NativeBuffer* target, ATL.NativeBuffer* source)
     {
         var text = (sbyte*)*(int*)source;
-        void* copy = null;
+        sbyte* copy = null;
         if (text != null)
         {
-            var size = strlen(text) + 1;
-            copy = memmove(@new(size), text, size);
+            var size = CharLength(text) + 1;
+            copy = CharMove((sbyte*)@new(size), text, size);
         }
         *(int*)target = (int)copy;
     }
