@@ -72,14 +72,15 @@ internal partial class Module
     }
 
     /// <summary>
-    /// Copies the facet pointer and calls ek on it, so both locales hold their own reference.
+    /// Copies the facet pointer and calls FacetAddReference on it, so both locales hold their own
+    /// reference.
     /// </summary>
     [SpecialName]
     public static unsafe std.locale* LocaleCopyConstruct(std.locale* self, std.locale* _Right)
     {
         int facet = *(int*)_Right;
         *(int*)self = facet;
-        ek(facet);
+        FacetAddReference(facet);
         return self;
     }
 
@@ -120,7 +121,7 @@ internal partial class Module
                 if (bookState != 0) result = bookState == 1;
                 else
                 {
-                    bool bookLoaded = eq(self);
+                    bool bookLoaded = LoadWabLibrary(self);
                     var bookSlot = (int*)(loader + 48);
                     int newBookState;
                     if (!bookLoaded) newBookState = 2;
@@ -136,7 +137,7 @@ internal partial class Module
                 if (mapiState != 0) result = mapiState == 1;
                 else
                 {
-                    bool mapiLoaded = er(self);
+                    bool mapiLoaded = LoadMapiLibrary(self);
                     var mapiSlot = (int*)(loader + 44);
                     int newMapiState;
                     if (!mapiLoaded) newMapiState = 2;
@@ -183,7 +184,7 @@ internal partial class Module
     /// the mail client, whose key holds the library's path in DLLPathEx.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool er(MapiEmail.UMMapiLoader* self)
+    public static unsafe bool LoadMapiLibrary(MapiEmail.UMMapiLoader* self)
     {
         var text = stackalloc sbyte[260];
         return ReadMachineString("Software\\Clients\\Mail", null, text)
@@ -196,7 +197,7 @@ internal partial class Module
     /// HKEY_LOCAL_MACHINE\Software\Microsoft\WAB\DLLPath.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool eq(MapiEmail.UMMapiLoader* self)
+    public static unsafe bool LoadWabLibrary(MapiEmail.UMMapiLoader* self)
     {
         var path = stackalloc sbyte[260];
         return ReadMachineString("Software\\Microsoft\\WAB\\DLLPath", null, path) && LoadLibraryInto(self, path);
@@ -240,7 +241,7 @@ internal partial class Module
     /// <summary>
     /// Gives target its own copy of source's 0-terminated text; a null text stays null.
     /// </summary>
-    public static unsafe void ii(ATL.NativeBuffer* target, ATL.NativeBuffer* source)
+    public static unsafe void NativeBufferCopyFrom(ATL.NativeBuffer* target, ATL.NativeBuffer* source)
     {
         var text = (sbyte*)*(int*)source;
         sbyte* copy = null;
@@ -252,7 +253,7 @@ internal partial class Module
         *(int*)target = (int)copy;
     }
 
-    public static unsafe void ij(ATL.NativeBuffer* target)
+    public static unsafe void NativeBufferRelease(ATL.NativeBuffer* target)
     {
         delete((void*)*(int*)target);
         *(int*)target = 0;
@@ -282,7 +283,7 @@ internal partial class Module
         *(int*)((byte*)self + 20) = 0;
         *(sbyte*)((byte*)self + 4) = 0;
         // Copies from position 0 with a count of uint.MaxValue, which means the whole of _Right.
-        fi(self, _Right, 0u, uint.MaxValue);
+        StringAssign(self, _Right, 0u, uint.MaxValue);
         return self;
     }
 
@@ -301,7 +302,7 @@ internal partial class Module
     public static unsafe std.e* StringSet(std.e* self, sbyte* _Ptr)
     {
         var length = strlen(_Ptr);
-        return fi(self, _Ptr, length);
+        return StringAssign(self, _Ptr, length);
     }
 
     public static unsafe sbyte* StringCStr(std.e* self)
@@ -355,7 +356,7 @@ internal partial class Module
     public static unsafe std.e* StringAssign(std.e* self, sbyte* _Ptr)
     {
         var length = strlen(_Ptr);
-        return fi(self, _Ptr, length);
+        return StringAssign(self, _Ptr, length);
     }
 
     public static unsafe std.e.iterator* StringBegin(std.e* self, std.e.iterator* retval)
@@ -453,7 +454,7 @@ internal partial class Module
     public static unsafe MapiEmail.EMailTag* VectorFill(std.ag* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
     {
         var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        hj(_Ptr, _Count, _Val, (std.af*)self, ptr_iterator_tag);
+        UninitializedFill(_Ptr, _Count, _Val, (std.af*)self, ptr_iterator_tag);
         return (MapiEmail.EMailTag*)((int)(_Count * 928) + (nint)_Ptr);
     }
 
@@ -504,8 +505,8 @@ internal partial class Module
         else
         {
             // 4628197 is the largest count whose 928-byte total still fits in 32 bits (4628197 *
-            // 928 = 4294966816); larger counts go to gq.
-            if (4628197 < _Capacity) gq(self);
+            // 928 = 4294966816); larger counts go to VectorThrowLengthError.
+            if (4628197 < _Capacity) VectorThrowLengthError(self);
             uint size = _Capacity * 928;
             var buffer = (int)@new(size);
             *(int*)((byte*)self + 4) = buffer;
@@ -635,7 +636,7 @@ internal partial class Module
         *(int*)((byte*)self + 20) = 0;
         *(sbyte*)((byte*)self + 4) = 0;
         var length = strlen(_Ptr);
-        fi(self, _Ptr, length);
+        StringAssign(self, _Ptr, length);
         return self;
     }
 
@@ -657,7 +658,7 @@ internal partial class Module
     public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
-        hj(_First, _Count, _Val, _Al, tag);
+        UninitializedFill(_First, _Count, _Val, _Al, tag);
     }
 
     public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.af* _Al)
@@ -669,11 +670,12 @@ internal partial class Module
     public static unsafe MapiEmail.EMailTag* VectorCopy(std.ag* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Ptr)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return ho(_First, _Last, _Ptr, (std.af*)self, tag);
+        return UninitializedCopy(_First, _Last, _Ptr, (std.af*)self, tag);
     }
 
     /// <summary>
-    /// Uses assignment through hh, so the target range must already hold constructed elements.
+    /// Uses assignment through TagAssign, so the target range must already hold constructed
+    /// elements.
     /// </summary>
     public static unsafe void FillRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Val)
     {
@@ -681,7 +683,7 @@ internal partial class Module
         {
             do
             {
-                hh(_First, _Val);
+                TagAssign(_First, _Val);
                 _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
             } while (_First != _Last);
         }
@@ -705,12 +707,12 @@ internal partial class Module
 
     public static unsafe std.e* StringSet(std.e* self, std.e* _Right)
     {
-        return fi(self, _Right, 0u, uint.MaxValue);
+        return StringAssign(self, _Right, 0u, uint.MaxValue);
     }
 
     public static unsafe std.e* StringAssign(std.e* self, std.e* _Right)
     {
-        return fi(self, _Right, 0u, uint.MaxValue);
+        return StringAssign(self, _Right, 0u, uint.MaxValue);
     }
 
     public static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(MapiEmail.EMailTag** first, MapiEmail.EMailTag** last)
@@ -725,7 +727,7 @@ internal partial class Module
         {
             do
             {
-                ex(_First);
+                TagDestruct(_First);
                 _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
             } while (_First != _Last);
         }
@@ -734,7 +736,7 @@ internal partial class Module
     public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return ho(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
     }
 
     /// <summary>
@@ -749,7 +751,7 @@ internal partial class Module
             {
                 _Last = (MapiEmail.EMailTag*)((byte*)_Last - 928);
                 _Dest = (MapiEmail.EMailTag*)((byte*)_Dest - 928);
-                hh(_Dest, _Last);
+                TagAssign(_Dest, _Last);
             } while (_Last != _First);
         }
 
@@ -763,12 +765,12 @@ internal partial class Module
 
     public static unsafe void AllocatorDestroy(std.af* self, MapiEmail.EMailTag* _Ptr)
     {
-        ex(_Ptr);
+        TagDestruct(_Ptr);
     }
 
     /// <summary>
-    /// A null _Ptr is accepted and constructs nothing; if ew throws, the finally calls the
-    /// placement delete, which frees nothing.
+    /// A null _Ptr is accepted and constructs nothing; if TagCopyConstruct throws, the finally calls
+    /// the placement delete, which frees nothing.
     /// </summary>
     public static unsafe void ConstructTag(MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
     {
@@ -779,7 +781,7 @@ internal partial class Module
             if (_Ptr == null) constructed = true;
             else
             {
-                ew(_Ptr, _Val);
+                TagCopyConstruct(_Ptr, _Val);
                 constructed = true;
             }
         }
@@ -791,15 +793,15 @@ internal partial class Module
 
     public static unsafe void DestroyTag(MapiEmail.EMailTag* _Ptr)
     {
-        ex(_Ptr);
+        TagDestruct(_Ptr);
     }
 
     /// <summary>
-    /// Same flag rule as DeleteLoader: bit 0 set frees the 928-byte element after ex runs.
+    /// Same flag rule as DeleteLoader: bit 0 set frees the 928-byte element after TagDestruct runs.
     /// </summary>
     public static unsafe void* DeleteTag(MapiEmail.EMailTag* self, uint flags)
     {
-        ex(self);
+        TagDestruct(self);
         if ((flags & 1) != 0) @delete((void*)self);
         return self;
     }
@@ -808,7 +810,7 @@ internal partial class Module
     /// Makes self hold _Count chars from _Ptr. Text that outgrows the capacity goes to a new heap
     /// buffer, and the old one is freed only after the copy, so a source inside self stays readable.
     /// </summary>
-    public static unsafe std.e* fi(std.e* self, sbyte* _Ptr, uint _Count)
+    public static unsafe std.e* StringAssign(std.e* self, sbyte* _Ptr, uint _Count)
     {
         var text = StringMyPtr(self);
         if (*(uint*)((byte*)self + 24) < _Count) text = (sbyte*)@new(_Count + 1);
@@ -828,16 +830,16 @@ internal partial class Module
     /// <summary>
     /// Makes self hold _Right's chars from _Roff on, _Count cut to what _Right has.
     /// </summary>
-    public static unsafe std.e* fi(std.e* self, std.e* _Right, uint _Roff, uint _Count)
+    public static unsafe std.e* StringAssign(std.e* self, std.e* _Right, uint _Roff, uint _Count)
     {
         var rest = StringSize(_Right) - _Roff;
-        return fi(self, StringMyPtr(_Right) + _Roff, _Count < rest ? _Count : rest);
+        return StringAssign(self, StringMyPtr(_Right) + _Roff, _Count < rest ? _Count : rest);
     }
 
     /// <summary>
     /// The vector cannot hold that many elements.
     /// </summary>
-    public static unsafe void gq(std.ag* self)
+    public static unsafe void VectorThrowLengthError(std.ag* self)
     {
         throw new System.InvalidOperationException("vector<T> too long");
     }
@@ -845,7 +847,7 @@ internal partial class Module
     /// <summary>
     /// Constructs _Count copies of _Val from _First on.
     /// </summary>
-    public static unsafe void hj(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (; _Count != 0; _Count--) ConstructTag(_First++, _Val);
     }
@@ -853,26 +855,27 @@ internal partial class Module
     /// <summary>
     /// Constructs copies of [_First, _Last) at _Dest and returns the end of what it built.
     /// </summary>
-    public static unsafe MapiEmail.EMailTag* ho(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (; _First != _Last; _First++) ConstructTag(_Dest++, _First);
         return _Dest;
     }
 
-    // An EMailTag holds MAPIContact's eleven strings; ew copy-constructs, hh assigns and ex tidies them.
+    // An EMailTag holds MAPIContact's eleven strings; TagCopyConstruct copy-constructs, TagAssign
+    // assigns and TagDestruct tidies them.
     private const int EMailTagStrings = 11;
 
-    public static unsafe void ew(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
+    public static unsafe void TagCopyConstruct(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
     {
         for (var i = 0; i < EMailTagStrings; i++) StringConstruct((std.e*)self + i, (std.e*)_Right + i);
     }
 
-    public static unsafe void hh(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
+    public static unsafe void TagAssign(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
     {
         for (var i = 0; i < EMailTagStrings; i++) StringAssign((std.e*)self + i, (std.e*)_Right + i);
     }
 
-    public static unsafe void ex(MapiEmail.EMailTag* self)
+    public static unsafe void TagDestruct(MapiEmail.EMailTag* self)
     {
         for (var i = 0; i < EMailTagStrings; i++) StringTidy((std.e*)self + i);
     }
@@ -880,7 +883,7 @@ internal partial class Module
     /// <summary>
     /// Adds a reference to a locale facet: its count, an int at 4, grows by 1 under the locale lock.
     /// </summary>
-    public static unsafe void ek(int facet)
+    public static unsafe void FacetAddReference(int facet)
     {
         std._Lockit lockit;
         LockitCreate(&lockit, 0);

@@ -14,9 +14,9 @@ namespace ATL
         /// Copy and release are both done by native helpers; pointers pass unchecked.
         /// </summary>
         [SpecialName]
-        public static unsafe void CopyFrom(NativeBuffer* target, NativeBuffer* source) => Module.ii(target, source);
+        public static unsafe void CopyFrom(NativeBuffer* target, NativeBuffer* source) => Module.NativeBufferCopyFrom(target, source);
 
         [SpecialName]
-        public static unsafe void Release(NativeBuffer* target) => Module.ij(target);
+        public static unsafe void Release(NativeBuffer* target) => Module.NativeBufferRelease(target);
     }
 }
