@@ -268,7 +268,7 @@ internal partial class Module
     /// terminator at its first byte.
     /// </summary>
     [SpecialName]
-    public static unsafe std.e* StringConstruct(std.e* self)
+    public static unsafe std.basic_string* StringConstruct(std.basic_string* self)
     {
         *(int*)((byte*)self + 24) = 15;
         *(int*)((byte*)self + 20) = 0;
@@ -277,7 +277,7 @@ internal partial class Module
     }
 
     [SpecialName]
-    public static unsafe std.e* StringConstruct(std.e* self, std.e* _Right)
+    public static unsafe std.basic_string* StringConstruct(std.basic_string* self, std.basic_string* _Right)
     {
         *(int*)((byte*)self + 24) = 15;
         *(int*)((byte*)self + 20) = 0;
@@ -291,7 +291,7 @@ internal partial class Module
     /// Frees heap text only when capacity is 16 or more, then resets to the empty inline state so a
     /// second tidy is harmless.
     /// </summary>
-    public static unsafe void StringTidy(std.e* self)
+    public static unsafe void StringTidy(std.basic_string* self)
     {
         if (16 <= *(uint*)((byte*)self + 24)) delete((void*)*(int*)((byte*)self + 4));
         *(int*)((byte*)self + 24) = 15;
@@ -299,13 +299,13 @@ internal partial class Module
         *(sbyte*)((byte*)self + 4) = 0;
     }
 
-    public static unsafe std.e* StringSet(std.e* self, sbyte* _Ptr)
+    public static unsafe std.basic_string* StringSet(std.basic_string* self, sbyte* _Ptr)
     {
         var length = strlen(_Ptr);
         return StringAssign(self, _Ptr, length);
     }
 
-    public static unsafe sbyte* StringCStr(std.e* self)
+    public static unsafe sbyte* StringCStr(std.basic_string* self)
     {
         nint text;
         if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
@@ -314,7 +314,7 @@ internal partial class Module
         return (sbyte*)text;
     }
 
-    public static unsafe uint StringSize(std.e* self)
+    public static unsafe uint StringSize(std.basic_string* self)
     {
         return (uint)(*(int*)((byte*)self + 20));
     }
@@ -323,13 +323,13 @@ internal partial class Module
     /// Layout is first, last, end-of-storage at offsets 4, 8 and 12; each element is 928 bytes, and
     /// elements are destroyed before the block is freed.
     /// </summary>
-    public static unsafe void VectorTidy(std.ag* self)
+    public static unsafe void VectorTidy(std.vector* self)
     {
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
             var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -338,13 +338,13 @@ internal partial class Module
         *(int*)((byte*)self + 12) = 0;
     }
 
-    public static unsafe void VectorDestruct(std.ag* self)
+    public static unsafe void VectorDestruct(std.vector* self)
     {
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
             var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -353,13 +353,13 @@ internal partial class Module
         *(int*)((byte*)self + 12) = 0;
     }
 
-    public static unsafe std.e* StringAssign(std.e* self, sbyte* _Ptr)
+    public static unsafe std.basic_string* StringAssign(std.basic_string* self, sbyte* _Ptr)
     {
         var length = strlen(_Ptr);
         return StringAssign(self, _Ptr, length);
     }
 
-    public static unsafe std.e.iterator* StringBegin(std.e* self, std.e.iterator* retval)
+    public static unsafe std.basic_string.iterator* StringBegin(std.basic_string* self, std.basic_string.iterator* retval)
     {
         int first;
         if (16 <= *(uint*)((byte*)self + 24)) first = *(int*)((byte*)self + 4);
@@ -369,7 +369,7 @@ internal partial class Module
         return retval;
     }
 
-    public static unsafe std.e.iterator* StringEnd(std.e* self, std.e.iterator* retval)
+    public static unsafe std.basic_string.iterator* StringEnd(std.basic_string* self, std.basic_string.iterator* retval)
     {
         int first;
         if (16 <= *(uint*)((byte*)self + 24)) first = *(int*)((byte*)self + 4);
@@ -379,7 +379,7 @@ internal partial class Module
         return retval;
     }
 
-    public static unsafe sbyte* StringMyPtr(std.e* self)
+    public static unsafe sbyte* StringMyPtr(std.basic_string* self)
     {
         nint text;
         if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
@@ -389,19 +389,19 @@ internal partial class Module
     }
 
     [SpecialName]
-    public static unsafe std.ah* StringValConstruct(std.ah* self, std.z* _Al)
+    public static unsafe std._String_val* StringValConstruct(std._String_val* self, std.basic_string.allocator_type* _Al)
     {
         return self;
     }
 
     [SpecialName]
-    public static unsafe std.z* CharAllocatorConstruct(std.z* self)
+    public static unsafe std.basic_string.allocator_type* CharAllocatorConstruct(std.basic_string.allocator_type* self)
     {
         return self;
     }
 
     [SpecialName]
-    public static unsafe std.z* CharAllocatorConstruct(std.z* self, std.z* other)
+    public static unsafe std.basic_string.allocator_type* CharAllocatorConstruct(std.basic_string.allocator_type* self, std.basic_string.allocator_type* other)
     {
         return self;
     }
@@ -410,7 +410,7 @@ internal partial class Module
     /// Element counts divide byte spans by 928; a null first pointer means an empty vector with no
     /// storage.
     /// </summary>
-    public static unsafe uint VectorCapacity(std.ag* self)
+    public static unsafe uint VectorCapacity(std.vector* self)
     {
         var first = (uint)(*(int*)((byte*)self + 4));
         int count;
@@ -420,13 +420,13 @@ internal partial class Module
         return (uint)count;
     }
 
-    public static unsafe std.ag.iterator* VectorEnd(std.ag* self, std.ag.iterator* retval)
+    public static unsafe std.vector.iterator* VectorEnd(std.vector* self, std.vector.iterator* retval)
     {
         *(int*)retval = *(int*)((byte*)self + 8);
         return retval;
     }
 
-    public static unsafe uint VectorSize(std.ag* self)
+    public static unsafe uint VectorSize(std.vector* self)
     {
         var first = (uint)(*(int*)((byte*)self + 4));
         int count;
@@ -436,13 +436,13 @@ internal partial class Module
         return (uint)count;
     }
 
-    public static unsafe void VectorRelease(std.ag* self)
+    public static unsafe void VectorRelease(std.vector* self)
     {
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
             var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.af*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -451,26 +451,26 @@ internal partial class Module
         *(int*)((byte*)self + 12) = 0;
     }
 
-    public static unsafe MapiEmail.EMailTag* VectorFill(std.ag* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
+    public static unsafe MapiEmail.EMailTag* VectorFill(std.vector* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
     {
         var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        UninitializedFill(_Ptr, _Count, _Val, (std.af*)self, ptr_iterator_tag);
+        UninitializedFill(_Ptr, _Count, _Val, (std.vector.allocator_type*)self, ptr_iterator_tag);
         return (MapiEmail.EMailTag*)((int)(_Count * 928) + (nint)_Ptr);
     }
 
     [SpecialName]
-    public static unsafe std.ai* VectorValConstruct(std.ai* self, std.af* _Al)
+    public static unsafe std._Vector_val* VectorValConstruct(std._Vector_val* self, std.vector.allocator_type* _Al)
     {
         return self;
     }
 
     [SpecialName]
-    public static unsafe std.af* TagAllocatorConstruct(std.af* self)
+    public static unsafe std.vector.allocator_type* TagAllocatorConstruct(std.vector.allocator_type* self)
     {
         return self;
     }
 
-    public static unsafe sbyte* StringData(std.e* self)
+    public static unsafe sbyte* StringData(std.basic_string* self)
     {
         nint text;
         if (16 <= *(uint*)((byte*)self + 24)) text = *(int*)((byte*)self + 4);
@@ -479,12 +479,12 @@ internal partial class Module
         return (sbyte*)text;
     }
 
-    public static unsafe void CharDeallocate(std.z* self, sbyte* _Ptr, uint count)
+    public static unsafe void CharDeallocate(std.basic_string.allocator_type* self, sbyte* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    public static unsafe std.ag.iterator* VectorBegin(std.ag* self, std.ag.iterator* retval)
+    public static unsafe std.vector.iterator* VectorBegin(std.vector* self, std.vector.iterator* retval)
     {
         *(int*)retval = *(int*)((byte*)self + 4);
         return retval;
@@ -495,7 +495,7 @@ internal partial class Module
     /// false.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool VectorBuy(std.ag* self, uint _Capacity)
+    public static unsafe bool VectorBuy(std.vector* self, uint _Capacity)
     {
         *(int*)((byte*)self + 4) = 0;
         *(int*)((byte*)self + 8) = 0;
@@ -518,32 +518,32 @@ internal partial class Module
         return result;
     }
 
-    public static unsafe void VectorDestroyRange(std.ag* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last)
+    public static unsafe void VectorDestroyRange(std.vector* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last)
     {
         var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        DestroyRange(_First, _Last, (std.af*)self, ptr_iterator_tag);
+        DestroyRange(_First, _Last, (std.vector.allocator_type*)self, ptr_iterator_tag);
     }
 
     [SpecialName]
-    public static unsafe std.af* TagAllocatorConstruct(std.af* self, std.af* other)
+    public static unsafe std.vector.allocator_type* TagAllocatorConstruct(std.vector.allocator_type* self, std.vector.allocator_type* other)
     {
         return self;
     }
 
-    public static unsafe void TagDeallocate(std.af* self, MapiEmail.EMailTag* _Ptr, uint count)
+    public static unsafe void TagDeallocate(std.vector.allocator_type* self, MapiEmail.EMailTag* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
     [SpecialName]
-    public static unsafe std.e.iterator* StringIteratorConstruct(std.e.iterator* self, sbyte* _Ptr)
+    public static unsafe std.basic_string.iterator* StringIteratorConstruct(std.basic_string.iterator* self, sbyte* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
     [SpecialName]
-    public static unsafe std.ag.iterator* VectorIteratorConstruct(std.ag.iterator* self, MapiEmail.EMailTag* _Ptr)
+    public static unsafe std.vector.iterator* VectorIteratorConstruct(std.vector.iterator* self, MapiEmail.EMailTag* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
@@ -552,7 +552,7 @@ internal partial class Module
     /// <summary>
     /// One below uint.MaxValue, which keeps room for the terminator when sizes are added.
     /// </summary>
-    public static unsafe uint StringMaxSize(std.e* self)
+    public static unsafe uint StringMaxSize(std.basic_string* self)
     {
         return uint.MaxValue - 1;
     }
@@ -562,7 +562,7 @@ internal partial class Module
     /// as outside.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    public static unsafe bool StringInside(std.e* self, sbyte* _Ptr)
+    public static unsafe bool StringInside(std.basic_string* self, sbyte* _Ptr)
     {
         var buffer = (byte*)self + 4;
         uint first;
@@ -589,48 +589,48 @@ internal partial class Module
         return result;
     }
 
-    public static unsafe uint VectorMaxSize(std.ag* self)
+    public static unsafe uint VectorMaxSize(std.vector* self)
     {
         return 4628197;
     }
 
-    public static unsafe MapiEmail.EMailTag* TagAllocate(std.af* self, uint _Count)
+    public static unsafe MapiEmail.EMailTag* TagAllocate(std.vector.allocator_type* self, uint _Count)
     {
         return (MapiEmail.EMailTag*)@new(_Count * 928);
     }
 
     [SpecialName]
-    public static unsafe std.e.const_iterator* StringConstIteratorConstruct(std.e.const_iterator* self, sbyte* _Ptr)
+    public static unsafe std.basic_string.const_iterator* StringConstIteratorConstruct(std.basic_string.const_iterator* self, sbyte* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
-    public static unsafe int StringIteratorDifference(std.e.const_iterator* self, std.e.const_iterator* _Right)
+    public static unsafe int StringIteratorDifference(std.basic_string.const_iterator* self, std.basic_string.const_iterator* _Right)
     {
         return *(int*)self - *(int*)_Right;
     }
 
-    public static unsafe std.ag.iterator* VectorIteratorAdvance(std.ag.iterator* self, int _Off)
+    public static unsafe std.vector.iterator* VectorIteratorAdvance(std.vector.iterator* self, int _Off)
     {
         *(int*)self += _Off * 928;
         return self;
     }
 
     [SpecialName]
-    public static unsafe std.ag.const_iterator* VectorConstIteratorConstruct(std.ag.const_iterator* self, MapiEmail.EMailTag* _Ptr)
+    public static unsafe std.vector.const_iterator* VectorConstIteratorConstruct(std.vector.const_iterator* self, MapiEmail.EMailTag* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
-    public static unsafe int VectorIteratorDifference(std.ag.const_iterator* self, std.ag.const_iterator* _Right)
+    public static unsafe int VectorIteratorDifference(std.vector.const_iterator* self, std.vector.const_iterator* _Right)
     {
         return (*(int*)self - *(int*)_Right) / 928;
     }
 
     [SpecialName]
-    public static unsafe std.e* StringConstruct(std.e* self, sbyte* _Ptr)
+    public static unsafe std.basic_string* StringConstruct(std.basic_string* self, sbyte* _Ptr)
     {
         *(int*)((byte*)self + 24) = 15;
         *(int*)((byte*)self + 20) = 0;
@@ -640,37 +640,37 @@ internal partial class Module
         return self;
     }
 
-    public static unsafe sbyte* CharAllocate(std.z* self, uint _Count)
+    public static unsafe sbyte* CharAllocate(std.basic_string.allocator_type* self, uint _Count)
     {
         return (sbyte*)@new(_Count);
     }
 
-    public static unsafe uint CharMaxSize(std.z* self)
+    public static unsafe uint CharMaxSize(std.basic_string.allocator_type* self)
     {
         return uint.MaxValue;
     }
 
-    public static unsafe uint TagMaxSize(std.af* self)
+    public static unsafe uint TagMaxSize(std.vector.allocator_type* self)
     {
         return 4628197;
     }
 
-    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al)
+    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.vector.allocator_type* _Al)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
         UninitializedFill(_First, _Count, _Val, _Al, tag);
     }
 
-    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.af* _Al)
+    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.vector.allocator_type* _Al)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
         DestroyRange(_First, _Last, _Al, tag);
     }
 
-    public static unsafe MapiEmail.EMailTag* VectorCopy(std.ag* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Ptr)
+    public static unsafe MapiEmail.EMailTag* VectorCopy(std.vector* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Ptr)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Ptr, (std.af*)self, tag);
+        return UninitializedCopy(_First, _Last, _Ptr, (std.vector.allocator_type*)self, tag);
     }
 
     /// <summary>
@@ -705,12 +705,12 @@ internal partial class Module
         return (sbyte*)@new(_Count);
     }
 
-    public static unsafe std.e* StringSet(std.e* self, std.e* _Right)
+    public static unsafe std.basic_string* StringSet(std.basic_string* self, std.basic_string* _Right)
     {
         return StringAssign(self, _Right, 0u, uint.MaxValue);
     }
 
-    public static unsafe std.e* StringAssign(std.e* self, std.e* _Right)
+    public static unsafe std.basic_string* StringAssign(std.basic_string* self, std.basic_string* _Right)
     {
         return StringAssign(self, _Right, 0u, uint.MaxValue);
     }
@@ -721,7 +721,7 @@ internal partial class Module
         return result;
     }
 
-    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.vector.allocator_type* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         if (_First != _Last)
         {
@@ -733,7 +733,7 @@ internal partial class Module
         }
     }
 
-    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al)
+    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.vector.allocator_type* _Al)
     {
         var tag = default(std._Nonscalar_ptr_iterator_tag);
         return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
@@ -758,12 +758,12 @@ internal partial class Module
         return _Dest;
     }
 
-    public static unsafe void AllocatorConstruct(std.af* self, MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
+    public static unsafe void AllocatorConstruct(std.vector.allocator_type* self, MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
     {
         ConstructTag(_Ptr, _Val);
     }
 
-    public static unsafe void AllocatorDestroy(std.af* self, MapiEmail.EMailTag* _Ptr)
+    public static unsafe void AllocatorDestroy(std.vector.allocator_type* self, MapiEmail.EMailTag* _Ptr)
     {
         TagDestruct(_Ptr);
     }
@@ -810,7 +810,7 @@ internal partial class Module
     /// Makes self hold _Count chars from _Ptr. Text that outgrows the capacity goes to a new heap
     /// buffer, and the old one is freed only after the copy, so a source inside self stays readable.
     /// </summary>
-    public static unsafe std.e* StringAssign(std.e* self, sbyte* _Ptr, uint _Count)
+    public static unsafe std.basic_string* StringAssign(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
         var text = StringMyPtr(self);
         if (*(uint*)((byte*)self + 24) < _Count) text = (sbyte*)@new(_Count + 1);
@@ -830,7 +830,7 @@ internal partial class Module
     /// <summary>
     /// Makes self hold _Right's chars from _Roff on, _Count cut to what _Right has.
     /// </summary>
-    public static unsafe std.e* StringAssign(std.e* self, std.e* _Right, uint _Roff, uint _Count)
+    public static unsafe std.basic_string* StringAssign(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
     {
         var rest = StringSize(_Right) - _Roff;
         return StringAssign(self, StringMyPtr(_Right) + _Roff, _Count < rest ? _Count : rest);
@@ -839,7 +839,7 @@ internal partial class Module
     /// <summary>
     /// The vector cannot hold that many elements.
     /// </summary>
-    public static unsafe void VectorThrowLengthError(std.ag* self)
+    public static unsafe void VectorThrowLengthError(std.vector* self)
     {
         throw new System.InvalidOperationException("vector<T> too long");
     }
@@ -847,7 +847,7 @@ internal partial class Module
     /// <summary>
     /// Constructs _Count copies of _Val from _First on.
     /// </summary>
-    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.vector.allocator_type* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (; _Count != 0; _Count--) ConstructTag(_First++, _Val);
     }
@@ -855,7 +855,7 @@ internal partial class Module
     /// <summary>
     /// Constructs copies of [_First, _Last) at _Dest and returns the end of what it built.
     /// </summary>
-    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.af* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.vector.allocator_type* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (; _First != _Last; _First++) ConstructTag(_Dest++, _First);
         return _Dest;
@@ -867,17 +867,17 @@ internal partial class Module
 
     public static unsafe void TagCopyConstruct(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
     {
-        for (var i = 0; i < EMailTagStrings; i++) StringConstruct((std.e*)self + i, (std.e*)_Right + i);
+        for (var i = 0; i < EMailTagStrings; i++) StringConstruct((std.basic_string*)self + i, (std.basic_string*)_Right + i);
     }
 
     public static unsafe void TagAssign(MapiEmail.EMailTag* self, MapiEmail.EMailTag* _Right)
     {
-        for (var i = 0; i < EMailTagStrings; i++) StringAssign((std.e*)self + i, (std.e*)_Right + i);
+        for (var i = 0; i < EMailTagStrings; i++) StringAssign((std.basic_string*)self + i, (std.basic_string*)_Right + i);
     }
 
     public static unsafe void TagDestruct(MapiEmail.EMailTag* self)
     {
-        for (var i = 0; i < EMailTagStrings; i++) StringTidy((std.e*)self + i);
+        for (var i = 0; i < EMailTagStrings; i++) StringTidy((std.basic_string*)self + i);
     }
 
     /// <summary>

@@ -10,7 +10,8 @@ namespace MapiEmail
     internal struct UMMapiLoader { }
 
     /// <summary>
-    /// Native form of a MAPIContact: its eleven strings, in its order, as std.e from offset 0.
+    /// Native form of a MAPIContact: its eleven strings, in its order, as std.basic_string from
+    /// offset 0.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 928)]
     internal struct EMailTag { }

@@ -6,39 +6,39 @@ namespace std
     /// std::string: inline text or text pointer at 4, size at 20, capacity at 24.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct e
+    internal struct basic_string
     {
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         internal struct iterator { }
 
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         internal struct const_iterator { }
+
+        [StructLayout(LayoutKind.Sequential, Size = 1)]
+        internal struct allocator_type { }
     }
 
     /// <summary>
     /// std::vector of EMailTag: first, last and end of storage at 4, 8 and 12.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct ag
+    internal struct vector
     {
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         internal struct iterator { }
 
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         internal struct const_iterator { }
+
+        [StructLayout(LayoutKind.Sequential, Size = 1)]
+        internal struct allocator_type { }
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct af { }
+    internal struct _String_val { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct z { }
-
-    [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct ah { }
-
-    [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct ai { }
+    internal struct _Vector_val { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     internal struct d { }

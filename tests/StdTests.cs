@@ -7,11 +7,11 @@ public unsafe class StdTests
 {
     private const string LongName = "a display name longer than the inline buffer";
 
-    private static std.e* DisplayName(EMailTag* tag) => (std.e*)tag + 1;
+    private static std.basic_string* DisplayName(EMailTag* tag) => (std.basic_string*)tag + 1;
 
     private static EMailTag* Tag(EMailTag* at, string displayName)
     {
-        for (var i = 0; i < 11; i++) Module.StringConstruct((std.e*)at + i);
+        for (var i = 0; i < 11; i++) Module.StringConstruct((std.basic_string*)at + i);
         Module.StringAssign(DisplayName(at), Native.Text(displayName));
         return at;
     }
@@ -19,7 +19,7 @@ public unsafe class StdTests
     [Fact]
     public void StringsGoToTheHeapWhenTheyOutgrowTheInlineBuffer()
     {
-        var text = Module.StringConstruct((std.e*)Module.@new(28));
+        var text = Module.StringConstruct((std.basic_string*)Module.@new(28));
         Module.StringAssign(text, Native.Text("short"));
         Assert.True((byte*)text + 4 == Module.StringCStr(text));
         Assert.Equal("short", new string(Module.StringCStr(text)));
@@ -40,7 +40,7 @@ public unsafe class StdTests
     [Fact]
     public void VectorFillsCopiesThatOwnTheirTextAndTidiesThem()
     {
-        var vector = (std.ag*)Module.@new(16);
+        var vector = (std.vector*)Module.@new(16);
         Assert.False(Module.VectorBuy(vector, 0));
         Assert.Equal(0u, Module.VectorCapacity(vector));
 
