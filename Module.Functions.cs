@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module
 {
-    #region ADDED C++ GLOBAL FUNCTIONS
+    #region C++ GLOBAL FUNCTIONS
 
     public static unsafe void CharAssign(sbyte* _Left, sbyte* _Right)
     {
