@@ -91,7 +91,7 @@ internal partial class Module
     public static unsafe void* DeleteLoader(MapiEmail.UMMapiLoader* self, uint flags)
     {
         UMMapiLoader__UMMapiLoader(self);
-        if ((flags & 1) != 0) @delete((void*)self);
+        if ((flags & 1) != 0) @delete(self);
         return self;
     }
 
@@ -122,12 +122,7 @@ internal partial class Module
                 else
                 {
                     bool bookLoaded = LoadWabLibrary(self);
-                    var bookSlot = (int*)(loader + 48);
-                    int newBookState;
-                    if (!bookLoaded) newBookState = 2;
-                    else newBookState = 1;
-
-                    *bookSlot = newBookState;
+                    *(int*)(loader + 48) = bookLoaded ? 1 : 2;
                     result = bookLoaded;
                 }
             }
@@ -138,12 +133,7 @@ internal partial class Module
                 else
                 {
                     bool mapiLoaded = LoadMapiLibrary(self);
-                    var mapiSlot = (int*)(loader + 44);
-                    int newMapiState;
-                    if (!mapiLoaded) newMapiState = 2;
-                    else newMapiState = 1;
-
-                    *mapiSlot = newMapiState;
+                    *(int*)(loader + 44) = mapiLoaded ? 1 : 2;
                     result = mapiLoaded;
                 }
             }
@@ -301,8 +291,7 @@ internal partial class Module
 
     public static unsafe std.basic_string* StringSet(std.basic_string* self, sbyte* _Ptr)
     {
-        var length = strlen(_Ptr);
-        return StringAssign(self, _Ptr, length);
+        return StringAssign(self, _Ptr, strlen(_Ptr));
     }
 
     public static unsafe sbyte* StringCStr(std.basic_string* self)
@@ -328,8 +317,7 @@ internal partial class Module
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
-            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, default);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -343,8 +331,7 @@ internal partial class Module
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
-            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, default);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -355,8 +342,7 @@ internal partial class Module
 
     public static unsafe std.basic_string* StringAssign(std.basic_string* self, sbyte* _Ptr)
     {
-        var length = strlen(_Ptr);
-        return StringAssign(self, _Ptr, length);
+        return StringAssign(self, _Ptr, strlen(_Ptr));
     }
 
     public static unsafe std.basic_string.iterator* StringBegin(std.basic_string* self, std.basic_string.iterator* retval)
@@ -441,8 +427,7 @@ internal partial class Module
         var first = (uint)(*(int*)((byte*)self + 4));
         if (first != 0)
         {
-            var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, ptr_iterator_tag);
+            DestroyRange((MapiEmail.EMailTag*)first, (MapiEmail.EMailTag*)*(int*)((byte*)self + 8), (std.vector.allocator_type*)self, default);
             delete((void*)*(int*)((byte*)self + 4));
         }
 
@@ -453,8 +438,7 @@ internal partial class Module
 
     public static unsafe MapiEmail.EMailTag* VectorFill(std.vector* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
     {
-        var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        UninitializedFill(_Ptr, _Count, _Val, (std.vector.allocator_type*)self, ptr_iterator_tag);
+        UninitializedFill(_Ptr, _Count, _Val, (std.vector.allocator_type*)self, default);
         return (MapiEmail.EMailTag*)((int)(_Count * 928) + (nint)_Ptr);
     }
 
@@ -481,7 +465,7 @@ internal partial class Module
 
     public static unsafe void CharDeallocate(std.basic_string.allocator_type* self, sbyte* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     public static unsafe std.vector.iterator* VectorBegin(std.vector* self, std.vector.iterator* retval)
@@ -520,8 +504,7 @@ internal partial class Module
 
     public static unsafe void VectorDestroyRange(std.vector* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last)
     {
-        var ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        DestroyRange(_First, _Last, (std.vector.allocator_type*)self, ptr_iterator_tag);
+        DestroyRange(_First, _Last, (std.vector.allocator_type*)self, default);
     }
 
     [SpecialName]
@@ -532,7 +515,7 @@ internal partial class Module
 
     public static unsafe void TagDeallocate(std.vector.allocator_type* self, MapiEmail.EMailTag* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     [SpecialName]
@@ -635,8 +618,7 @@ internal partial class Module
         *(int*)((byte*)self + 24) = 15;
         *(int*)((byte*)self + 20) = 0;
         *(sbyte*)((byte*)self + 4) = 0;
-        var length = strlen(_Ptr);
-        StringAssign(self, _Ptr, length);
+        StringAssign(self, _Ptr, strlen(_Ptr));
         return self;
     }
 
@@ -657,20 +639,17 @@ internal partial class Module
 
     public static unsafe void UninitializedFill(MapiEmail.EMailTag* _First, uint _Count, MapiEmail.EMailTag* _Val, std.vector.allocator_type* _Al)
     {
-        var tag = default(std._Nonscalar_ptr_iterator_tag);
-        UninitializedFill(_First, _Count, _Val, _Al, tag);
+        UninitializedFill(_First, _Count, _Val, _Al, default);
     }
 
     public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.vector.allocator_type* _Al)
     {
-        var tag = default(std._Nonscalar_ptr_iterator_tag);
-        DestroyRange(_First, _Last, _Al, tag);
+        DestroyRange(_First, _Last, _Al, default);
     }
 
     public static unsafe MapiEmail.EMailTag* VectorCopy(std.vector* self, MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Ptr)
     {
-        var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Ptr, (std.vector.allocator_type*)self, tag);
+        return UninitializedCopy(_First, _Last, _Ptr, (std.vector.allocator_type*)self, default);
     }
 
     /// <summary>
@@ -691,8 +670,7 @@ internal partial class Module
 
     public static unsafe MapiEmail.EMailTag* CopyBackward(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest)
     {
-        var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return CopyBackward(_First, _Last, _Dest, tag);
+        return CopyBackward(_First, _Last, _Dest, default);
     }
 
     public static unsafe MapiEmail.EMailTag* AllocateTags(uint _Count, MapiEmail.EMailTag* hint)
@@ -717,8 +695,7 @@ internal partial class Module
 
     public static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(MapiEmail.EMailTag** first, MapiEmail.EMailTag** last)
     {
-        var result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default;
     }
 
     public static unsafe void DestroyRange(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, std.vector.allocator_type* _Al, std._Nonscalar_ptr_iterator_tag category)
@@ -735,8 +712,7 @@ internal partial class Module
 
     public static unsafe MapiEmail.EMailTag* UninitializedCopy(MapiEmail.EMailTag* _First, MapiEmail.EMailTag* _Last, MapiEmail.EMailTag* _Dest, std.vector.allocator_type* _Al)
     {
-        var tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Dest, _Al, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, default);
     }
 
     /// <summary>
@@ -774,7 +750,6 @@ internal partial class Module
     /// </summary>
     public static unsafe void ConstructTag(MapiEmail.EMailTag* _Ptr, MapiEmail.EMailTag* _Val)
     {
-        var place = _Ptr;
         var constructed = false;
         try
         {
@@ -787,7 +762,7 @@ internal partial class Module
         }
         finally
         {
-            if (!constructed) delete((void*)place, (void*)_Ptr);
+            if (!constructed) delete(_Ptr, _Ptr);
         }
     }
 
@@ -802,7 +777,7 @@ internal partial class Module
     public static unsafe void* DeleteTag(MapiEmail.EMailTag* self, uint flags)
     {
         TagDestruct(self);
-        if ((flags & 1) != 0) @delete((void*)self);
+        if ((flags & 1) != 0) @delete(self);
         return self;
     }
 

@@ -37,12 +37,8 @@ namespace MapiEmail
 		{
 			if( m_pC != null )
 			{
-				UMMapiLoader * local= m_pC;
-				if ( local != null )
-				{
-					Module.UMMapiLoader__UMMapiLoader(local);
-					Module.delete(local);
-				}
+				Module.UMMapiLoader__UMMapiLoader(m_pC);
+				Module.delete(m_pC);
 				m_pC = null;
 			}
 			if( disposing )
@@ -57,14 +53,11 @@ namespace MapiEmail
 		/// </summary>
 		unsafe sbyte * GetUnmanagedString(String s)
 		{
-			IntPtr buffer = Marshal.StringToHGlobalAnsi (s);
-			return (sbyte *)buffer.ToPointer();
+			return (sbyte *)Marshal.StringToHGlobalAnsi (s).ToPointer();
 		}
 		unsafe void FreeUnmanagedString(sbyte * ptr)
 		{
-			IntPtr buffer;
-			buffer = new IntPtr(ptr);
-			Marshal.FreeHGlobal(buffer);
+			Marshal.FreeHGlobal(new IntPtr(ptr));
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool LoadEmails()
