@@ -401,7 +401,7 @@ internal partial class Module
         var first = (uint)(*(int*)((byte*)self + 4));
         int count;
         if (first == 0) count = 0;
-        else count = (*(int*)((byte*)self + 12) - (int)first) / 928;
+        else count = (*(int*)((byte*)self + 12) - (int)first) / sizeof(MapiEmail.EMailTag);
 
         return (uint)count;
     }
@@ -417,7 +417,7 @@ internal partial class Module
         var first = (uint)(*(int*)((byte*)self + 4));
         int count;
         if (first == 0) count = 0;
-        else count = (*(int*)((byte*)self + 8) - (int)first) / 928;
+        else count = (*(int*)((byte*)self + 8) - (int)first) / sizeof(MapiEmail.EMailTag);
 
         return (uint)count;
     }
@@ -439,7 +439,7 @@ internal partial class Module
     public static unsafe MapiEmail.EMailTag* VectorFill(std.vector* self, MapiEmail.EMailTag* _Ptr, uint _Count, MapiEmail.EMailTag* _Val)
     {
         UninitializedFill(_Ptr, _Count, _Val, (std.vector.allocator_type*)self, default);
-        return (MapiEmail.EMailTag*)((int)(_Count * 928) + (nint)_Ptr);
+        return _Ptr + _Count;
     }
 
     [SpecialName]
@@ -488,10 +488,10 @@ internal partial class Module
         if (_Capacity == 0) result = false;
         else
         {
-            // 4628197 is the largest count whose 928-byte total still fits in 32 bits (4628197 *
-            // 928 = 4294966816); larger counts go to VectorThrowLengthError.
-            if (4628197 < _Capacity) VectorThrowLengthError(self);
-            uint size = _Capacity * 928;
+            // VectorMaxSize, 4628197, is the largest count whose 928-byte total still fits in 32
+            // bits (4628197 * 928 = 4294966816); larger counts go to VectorThrowLengthError.
+            if (VectorMaxSize(self) < _Capacity) VectorThrowLengthError(self);
+            uint size = _Capacity * (uint)sizeof(MapiEmail.EMailTag);
             var buffer = (int)@new(size);
             *(int*)((byte*)self + 4) = buffer;
             *(int*)((byte*)self + 8) = buffer;
@@ -579,7 +579,7 @@ internal partial class Module
 
     public static unsafe MapiEmail.EMailTag* TagAllocate(std.vector.allocator_type* self, uint _Count)
     {
-        return (MapiEmail.EMailTag*)@new(_Count * 928);
+        return (MapiEmail.EMailTag*)@new(_Count * (uint)sizeof(MapiEmail.EMailTag));
     }
 
     [SpecialName]
@@ -596,7 +596,7 @@ internal partial class Module
 
     public static unsafe std.vector.iterator* VectorIteratorAdvance(std.vector.iterator* self, int _Off)
     {
-        *(int*)self += _Off * 928;
+        *(int*)self += _Off * sizeof(MapiEmail.EMailTag);
         return self;
     }
 
@@ -609,7 +609,7 @@ internal partial class Module
 
     public static unsafe int VectorIteratorDifference(std.vector.const_iterator* self, std.vector.const_iterator* _Right)
     {
-        return (*(int*)self - *(int*)_Right) / 928;
+        return (*(int*)self - *(int*)_Right) / sizeof(MapiEmail.EMailTag);
     }
 
     [SpecialName]
@@ -663,7 +663,7 @@ internal partial class Module
             do
             {
                 TagAssign(_First, _Val);
-                _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
+                _First++;
             } while (_First != _Last);
         }
     }
@@ -675,7 +675,7 @@ internal partial class Module
 
     public static unsafe MapiEmail.EMailTag* AllocateTags(uint _Count, MapiEmail.EMailTag* hint)
     {
-        return (MapiEmail.EMailTag*)@new(_Count * 928);
+        return (MapiEmail.EMailTag*)@new(_Count * (uint)sizeof(MapiEmail.EMailTag));
     }
 
     public static unsafe sbyte* AllocateChars(uint _Count, sbyte* hint)
@@ -705,7 +705,7 @@ internal partial class Module
             do
             {
                 TagDestruct(_First);
-                _First = (MapiEmail.EMailTag*)((byte*)_First + 928);
+                _First++;
             } while (_First != _Last);
         }
     }
@@ -725,8 +725,8 @@ internal partial class Module
         {
             do
             {
-                _Last = (MapiEmail.EMailTag*)((byte*)_Last - 928);
-                _Dest = (MapiEmail.EMailTag*)((byte*)_Dest - 928);
+                _Last--;
+                _Dest--;
                 TagAssign(_Dest, _Last);
             } while (_Last != _First);
         }

@@ -10,8 +10,8 @@ namespace MapiEmail
 		public unsafe CMapiLoader()
 		{
 			OpenFolder=null;
-			// Raw 324-byte allocation; the native constructor runs on it separately below.
-			UMMapiLoader * buffer = (UMMapiLoader *)Module.@new(324u);
+			// Raw allocation; the native constructor runs on it separately below.
+			UMMapiLoader * buffer = (UMMapiLoader *)Module.@new((uint)sizeof(UMMapiLoader));
 			bool constructed = false;
 			try
 			{
