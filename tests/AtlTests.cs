@@ -8,8 +8,8 @@ public unsafe class AtlTests
     [Fact]
     public void CopyOwnsItsTextAndReleaseEmptiesIt()
     {
-        var source = (NativeBuffer*)Module.@new(4);
-        var target = (NativeBuffer*)Module.@new(4);
+        var source = (NativeBuffer*)Module.@new((uint)sizeof(NativeBuffer));
+        var target = (NativeBuffer*)Module.@new((uint)sizeof(NativeBuffer));
         *(int*)source = (int)Native.Text("text");
         NativeBuffer.CopyFrom(target, source);
         Assert.NotEqual(*(int*)source, *(int*)target);

@@ -37,7 +37,7 @@ public unsafe class MapiEmailTests
     [Fact]
     public void EachLibraryKeepsItsOwnCachedResult()
     {
-        var loader = Module.UMMapiLoader_UMMapiLoader((UMMapiLoader*)Module.@new(324));
+        var loader = Module.UMMapiLoader_UMMapiLoader((UMMapiLoader*)Module.@new((uint)sizeof(UMMapiLoader)));
         UseRegistry("/nonexistent/mapi.so", "libm.so.6");
         Assert.False(Module.EnsureLoaded(loader, false));
         Assert.True(Module.EnsureLoaded(loader, true));

@@ -19,7 +19,7 @@ public unsafe class StdTests
     [Fact]
     public void StringsGoToTheHeapWhenTheyOutgrowTheInlineBuffer()
     {
-        var text = Module.StringConstruct((std.basic_string*)Module.@new(28));
+        var text = Module.StringConstruct((std.basic_string*)Module.@new((uint)sizeof(std.basic_string)));
         Module.StringAssign(text, Native.Text("short"));
         Assert.True((byte*)text + 4 == Module.StringCStr(text));
         Assert.Equal("short", new string(Module.StringCStr(text)));
@@ -40,11 +40,11 @@ public unsafe class StdTests
     [Fact]
     public void VectorFillsCopiesThatOwnTheirTextAndTidiesThem()
     {
-        var vector = (std.vector*)Module.@new(16);
+        var vector = (std.vector*)Module.@new((uint)sizeof(std.vector));
         Assert.False(Module.VectorBuy(vector, 0));
         Assert.Equal(0u, Module.VectorCapacity(vector));
 
-        var value = Tag((EMailTag*)Module.@new(928), LongName);
+        var value = Tag((EMailTag*)Module.@new((uint)sizeof(EMailTag)), LongName);
         Assert.True(Module.VectorBuy(vector, 3));
         var first = (EMailTag*)*(int*)((byte*)vector + 4);
         *(int*)((byte*)vector + 8) = (int)Module.VectorFill(vector, first, 3, value);
@@ -64,7 +64,7 @@ public unsafe class StdTests
     [Fact]
     public void CopyBackwardMovesOverlappingRangesWhole()
     {
-        var tags = (EMailTag*)Module.@new(4 * 928);
+        var tags = (EMailTag*)Module.@new(4 * (uint)sizeof(EMailTag));
         for (var i = 0; i < 4; i++) Tag(tags + i, LongName + i);
 
         Assert.True(tags + 1 == Module.CopyBackward(tags, tags + 3, tags + 4));
@@ -76,9 +76,9 @@ public unsafe class StdTests
     {
         var facet = (int*)Module.@new(8);
         facet[1] = 1;
-        var locale = (std.locale*)Module.@new(4);
+        var locale = (std.locale*)Module.@new((uint)sizeof(std.locale));
         *(int*)locale = (int)facet;
-        var copy = (std.locale*)Module.@new(4);
+        var copy = (std.locale*)Module.@new((uint)sizeof(std.locale));
         Module.LocaleCopyConstruct(copy, locale);
         Assert.Equal((int)facet, *(int*)copy);
         Assert.Equal(2, facet[1]);
